@@ -4,6 +4,7 @@ using System.Web.UI;
 using Welririx.Core.Business;
 using Welririx.Metadata.EntityFramework;
 using Welririx.UI.Web;
+using Welririx.UI.Web.Controls;
 
 namespace Example {
   /// <summary>
@@ -20,8 +21,56 @@ namespace Example {
     static void Demo() {
       Seed();
 
-      AppletWindow link = ServerApplication.Open(RoadCrews, new[] { 3, 1, 2 }, new[] { 2, 1 });
-      Show("Open the link screen with roads 3, 1, 2 and crews 2, 1", link, "leftGrid", "rightGrid");
+      AppletWindow link = ServerApplication.Open(RoadCrews, new[] { 3, 1, 3 }, new[] { 2, 1 });
+      Show("Open the link screen with roads 3, 1, 3 and crews 2, 1", link, "leftGrid", "rightGrid");
+
+      link.Invoke("CreateLink");
+      Show("Create links with nothing ticked", link);
+      StateOf(link, "leftGrid").Select(1, 3);
+      StateOf(link, "rightGrid").Select(1, 2);
+      link.Invoke("CreateLink");
+      Show("Create links with roads 1, 3 and crews 1, 2 ticked", link);
+      StateOf(link, "leftGrid").Select(1);
+      StateOf(link, "rightGrid").Select(1, 2);
+      link.Invoke("CreateLink");
+      Show("Link road 1 to crews 1 and 2", link, "linkGrid");
+      StateOf(link, "leftGrid").Select(1);
+      StateOf(link, "rightGrid").Select(2);
+      link.Invoke("CreateLink");
+      Show("Link road 1 to crew 2 again", link);
+      StateOf(link, "leftGrid").Select(3);
+      StateOf(link, "rightGrid").Select(1);
+      link.Invoke("CreateLink");
+      Show("Link road 3 to crew 1", link, "linkGrid");
+
+      StateOf(link, "leftGrid").Select(1);
+      StateOf(link, "rightGrid").Select(1);
+      link.Invoke("ShowLinkedRecords");
+      Show("Show the links of road 1 and crew 1", link, "linkGrid");
+      StateOf(link, "linkGrid").Delete("1 2");
+      link.Invoke("DeleteLink");
+      Show("Delete link 1 2", link, "linkGrid");
+
+      link.Invoke("NewLeftGridItem");
+      Show("Add a road: the picker opens", link.Child, "pickGrid");
+      StateOf(link.Child, "pickGrid").Select(2);
+      link.Child.Invoke("Choose");
+      Show("Choose road 2", link, "leftGrid");
+      link.Invoke("NewRightGridItem");
+      Show("Add a crew: the picker opens with the crews", link.Child, "pickGrid");
+      StateOf(link.Child, "pickGrid").Select(3);
+      link.Child.Invoke("Choose");
+      Show("Choose crew 3", link, "rightGrid");
+      link.Invoke("NewRightGridItem");
+      StateOf(link.Child, "pickGrid").Select(1);
+      link.Child.Invoke("Choose");
+      Show("Choose crew 1, listed already", link);
+
+      StateOf(link, "leftGrid").Delete(3);
+      link.Invoke("RemoveItem", "leftGrid");
+      StateOf(link, "rightGrid").Delete(2);
+      link.Invoke("RemoveItem", "rightGrid");
+      Show("Remove road 3 and crew 2", link, "leftGrid", "rightGrid");
     }
 
     /// <summary>
@@ -42,6 +91,13 @@ namespace Example {
       foreach (string crew in new[] { "Patch crew", "Line painters", "Bridge crew" }) {
         new Crew { Name = crew }.Add();
       }
+    }
+
+    /// <summary>
+    /// What the user ticks and deletes in a grid.
+    /// </summary>
+    public static GridState StateOf(AppletWindow window, string gridId) {
+      return ((Grid)window.Page.FindControl(gridId)).State;
     }
 
     /// <summary>

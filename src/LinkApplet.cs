@@ -145,17 +145,15 @@ namespace Welririx.Core
 
             if (left != null)
             {
-                // Each call assigns the flag through its out parameter. When both sides are given,
-                // the right side's result replaces the left's, so duplicates passed only on the
-                // left no longer give the warning.
                 _left = PopulateCollection(left as IEnumerable, _leftMoniker, LeftSide.GridTextBind, LeftSide.PrimaryKey, LeftSide.Comparer, out _duplicateItemFound);
             }
 
             if (right != null)
             {
-                // This out assignment replaces the value left by the left side. Only the right
-                // side's duplicates decide the warning shown by InitialLoad.
-                _right = PopulateCollection(right as IEnumerable, _rightMoniker, RightSide.GridTextBind, RightSide.PrimaryKey, RightSide.Comparer, out _duplicateItemFound);
+                // Duplicates on either side give the warning shown by InitialLoad.
+                bool rightDuplicates;
+                _right = PopulateCollection(right as IEnumerable, _rightMoniker, RightSide.GridTextBind, RightSide.PrimaryKey, RightSide.Comparer, out rightDuplicates);
+                _duplicateItemFound |= rightDuplicates;
             }
 
             return result;
@@ -280,12 +278,11 @@ namespace Welririx.Core
 
         public Result NewLeftGridItem()
         {
-            return CallChildApplet(LeftSide.PopupAppletMoniker, AddItemToLeftGrid);
+            return CallChildApplet(LeftSide.PopupAppletMoniker, AddItemToLeftGrid, LeftSide.PopupArguments);
         }
 
         public Result NewRightGridItem()
         {
-            // Unlike the left side, this passes the side's PopupArguments to the child applet.
             return CallChildApplet(RightSide.PopupAppletMoniker, AddItemToRightGrid, RightSide.PopupArguments);
         }
 
@@ -339,9 +336,7 @@ namespace Welririx.Core
         }
 
         /// <summary>
-        /// theComponent is created once before the loop. In the enumerable branch, every key that
-        /// is not a component sets and loads that same instance and adds it again. The list then
-        /// holds repeated references to the last loaded item.
+        /// Loads each key into its own component and adds it to the list.
         /// </summary>
         private void AddItemToList(IList<IComponent> list, Object obj, String monkier, String bind)
         {
@@ -363,6 +358,7 @@ namespace Welririx.Core
                     }
                     else if (!AlreadyAdded(list, bind, selectedItem))
                     {
+                        theComponent = NewComponent(monkier);
                         Result result = theComponent.SetProperty(bind, selectedItem);
                         result += theComponent.Load();
                         if (result.HasFailed)
@@ -502,9 +498,8 @@ namespace Welririx.Core
 
             foreach (IComponent arrayLink in _links)
             {
-                // Both checks use ==, which compares boxed values by reference. Links loaded
-                // separately may therefore not be found as matches, and the grid can show repeats.
-                if (arrayLink.PrimaryKey == link.PrimaryKey && arrayLink.GetProperty(bind) == link.GetProperty(bind))
+                // Compared by value, so a link loaded again from the other side is listed once.
+                if (Equals(arrayLink.PrimaryKey, link.PrimaryKey) && Equals(arrayLink.GetProperty(bind), link.GetProperty(bind)))
                 {
                     contains = true;
                     break;

@@ -74,6 +74,18 @@ namespace Welririx.Core.Business {
     }
 
     /// <summary>
+    /// Components of one type are equal when their keys are.
+    /// </summary>
+    public override bool Equals(object obj) {
+      Component other = obj as Component;
+      return other != null && other.GetType() == GetType() && Equals(other.PrimaryKey, PrimaryKey);
+    }
+
+    public override int GetHashCode() {
+      return PrimaryKey == null ? 0 : PrimaryKey.GetHashCode();
+    }
+
+    /// <summary>
     /// Null, DBNull, empty or blank text, and numeric zero.
     /// </summary>
     public static bool IsEmptyValue(object value) {
