@@ -1,10 +1,14 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Web.UI;
+using System.Web.UI.WebControls;
 using Welririx.Core.Business;
 using Welririx.Metadata.EntityFramework;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
+using TextBox = Welririx.UI.Web.Controls.TextBox;
 
 namespace Example {
   /// <summary>
@@ -71,6 +75,69 @@ namespace Example {
       StateOf(link, "rightGrid").Delete(2);
       link.Invoke("RemoveItem", "rightGrid");
       Show("Remove road 3 and crew 2", link, "leftGrid", "rightGrid");
+
+      Seed();
+      string update = Moniker.GetMonikerName(typeof(RoadBulkUpdateApplet));
+      Show("Open the road update with 5, not a list", ServerApplication.Open(update, 5));
+      AppletWindow bulk = ServerApplication.Open(update, new[] { 1, 2, 3 });
+      ShowFields("Open the road update with roads 1, 2, 3", bulk);
+      bulk.Invoke("EnableControl", "gbRoad");
+      ShowFields("Enable the road group box", bulk);
+      bulk.Invoke("DisableControl", "txtName");
+      bulk.Invoke("DisableControl", "txtClass");
+      bulk.Invoke("DisableControl", "txtSpeedLimit");
+      ShowFields("Disable name, class and speed limit", bulk);
+
+      bulk.Invoke("EnableControl", "gbLanes", "Road_0.Road.Lanes.Lane_0", "gbLaneSearch", "ddlLaneAction", "", "txtExpire");
+      ShowFields("Enable the lanes group", bulk);
+      Enter(bulk, "ddlLaneAction", "Set");
+      bulk.Invoke("ChangeAction", "gbLanes", "gbLaneSearch", "ddlLaneAction");
+      ShowFields("Pick Set for the lanes", bulk);
+      Enter(bulk, "txtSurface", "Gravel");
+      Enter(bulk, "txtWidth", "3.25");
+      Enter(bulk, "txtMarking", "Yellow");
+      Enter(bulk, "txtExpire", "2027-06-30");
+      Enter(bulk, "txtSide", "north");
+      bulk.Invoke("SaveClose");
+      Show("Save gravel roads and yellow north lanes", bulk);
+      ShowRoads();
+
+      bulk.Invoke("DisableControl", "txtSurface");
+      Enter(bulk, "ddlLaneAction", "Clear");
+      bulk.Invoke("ChangeAction", "gbLanes", "gbLaneSearch", "ddlLaneAction");
+      ShowFields("Pick Clear for the lanes", bulk);
+      bulk.Invoke("DefaultSaveRule");
+      Show("Save: clear the north lanes", bulk);
+      Enter(bulk, "ddlLaneAction", "Add");
+      bulk.Invoke("ChangeAction", "gbLanes", "gbLaneSearch", "ddlLaneAction");
+      bulk.Invoke("DefaultSaveRule");
+      Show("Pick Add and save: a new lane on each road", bulk);
+      ShowRoads();
+      Enter(bulk, "ddlLaneAction", "None");
+      bulk.Invoke("ChangeAction", "gbLanes", "gbLaneSearch", "ddlLaneAction");
+      ShowFields("Pick None for the lanes", bulk);
+      bulk.Invoke("DisableControl", "gbLanes", "Road_0.Road.Lanes.Lane_0", "gbLaneSearch", "ddlLaneAction");
+      ShowFields("Disable the lanes group", bulk);
+
+      bulk.Invoke("EnableControl", "txtName");
+      bulk.Invoke("SaveClose");
+      Show("Enable the name and save it empty", bulk);
+      bulk.Invoke("DisableControl", "txtName");
+      bulk.Invoke("EnableControl", "txtSpeedLimit");
+      Enter(bulk, "txtSpeedLimit", "60");
+      bulk.Invoke("SaveClose");
+      Show("Save speed limit 60: the window closes with " + bulk.ClosedWith + ", open: " + bulk.IsOpen, bulk);
+      ShowRoads();
+
+      AppletWindow results = ServerApplication.Open(Moniker.GetMonikerName(typeof(RoadBulkUpdateWithResultsApplet)), new[] { 1, 2, 3 });
+      results.Invoke("EnableControl", "txtSurface");
+      Enter(results, "txtSurface", "Gravel");
+      results.Invoke("SaveClose");
+      Show("With the result window, save gravel roads", results.Child, "errorGrid", "generalGrid");
+      results.Invoke("DisableControl", "txtSurface");
+      results.Invoke("SaveClose");
+      Show("Save with no field enabled", results.Child, "errorGrid", "generalGrid");
+      Show("Open the errors window with a plain list", ServerApplication.Open(Moniker.GetMonikerName(typeof(RoadErrorsApplet)), new ArrayList()));
     }
 
     /// <summary>
@@ -90,6 +157,29 @@ namespace Example {
       }
       foreach (string crew in new[] { "Patch crew", "Line painters", "Bridge crew" }) {
         new Crew { Name = crew }.Add();
+      }
+    }
+
+    /// <summary>
+    /// The user types into a field or picks a list's value.
+    /// </summary>
+    public static void Enter(AppletWindow window, string id, string text) {
+      ((ITextControl)window.Page.FindControl(id)).Text = text;
+    }
+
+    static void ShowFields(string step, AppletWindow window) {
+      Show(step, window);
+      string[] fields = { "txtName", "txtClass", "txtSurface", "txtSpeedLimit", "ddlLaneAction", "txtWidth", "txtMarking", "txtExpire", "txtSide" };
+      Console.WriteLine("enabled: " + String.Join(", ", fields.Select(id => (WebControl)window.Page.FindControl(id)).Where(c => c.Enabled)
+        .Select(c => c.ID + (c is TextBox && ((TextBox)c).Required ? " (required)" : ""))));
+    }
+
+    static void ShowRoads() {
+      ComponentCollection<Road> roads = new ComponentCollection<Road>();
+      roads.Load();
+      foreach (Road road in roads) {
+        Console.WriteLine("road {0} {1}: {2}, {3}, {4} km/h; lanes: {5}", road.PrimaryKey, road.Name, road.Class, road.Surface, road.SpeedLimit,
+          String.Join(", ", road.Lanes.Cast<Lane>().Select(l => l.Side + " " + l.Width + " " + l.Marking + " " + l.ExpireDate?.ToString("yyyy-MM-dd"))));
       }
     }
 

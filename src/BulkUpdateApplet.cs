@@ -716,6 +716,12 @@ namespace Welririx.Core {
           // bind, so a group with no applicable IDs throws here.
           IComponent original2 = GetComponent(_ctrlInfo[info.ApplicableIds[0]].Bind);
 
+          // A failing BeforeUpdateWithAction stops the save before this group is changed.
+          r += BeforeUpdateWithAction(original2, list, info.ParentBind, GetTabApplicableBinds(info), criteria, info.Action);
+          if (r.HasFailed) {
+            throw new ResultException(r);
+          }
+
           if (String.IsNullOrEmpty(info.ExpireId)) {
             r += Update(original2, list, info.ParentBind, GetTabApplicableBinds(info),
               criteria, info.Action, info.ParentOnChild, errors, ref itemsUpdatedCount);

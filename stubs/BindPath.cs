@@ -10,11 +10,15 @@ namespace Welririx.Utility {
   /// </summary>
   public static class BindPath {
     /// <summary>
-    /// The value at the bind, or null when the bind is empty or a step on the way is null.
+    /// The value at the bind, or null when the bind is empty or a step on the way is null. A
+    /// component read from is loaded first when its key is set.
     /// </summary>
     public static object Read(object target, string bind) {
       if (String.IsNullOrEmpty(bind)) {
         return null;
+      }
+      if (target is Component) {
+        ((Component)target).LoadOnce();
       }
       PropertyInfo property;
       object owner = Owner(target, bind, out property);
@@ -64,9 +68,8 @@ namespace Welririx.Utility {
       string[] parts = bind.Split('.');
       property = null;
       for (int i = 0; i < parts.Length && target != null; i++) {
-        Component component = target as Component;
-        if (i > 0 && component != null && !component.Loaded && !Component.IsEmptyValue(component.PrimaryKey)) {
-          component.Load();
+        if (i > 0 && target is Component) {
+          ((Component)target).LoadOnce();
         }
         property = target.GetType().GetProperty(parts[i]);
         if (property == null) {

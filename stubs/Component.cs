@@ -52,6 +52,15 @@ namespace Welririx.Core.Business {
       return EntityStore.Load(this);
     }
 
+    /// <summary>
+    /// Loads a component whose key is set and which is not loaded yet.
+    /// </summary>
+    internal void LoadOnce() {
+      if (!Loaded && !IsEmptyValue(PrimaryKey)) {
+        Load();
+      }
+    }
+
     public Result Add() {
       Result r = Validate();
       return r.HasFailed ? r : EntityStore.Add(this);
