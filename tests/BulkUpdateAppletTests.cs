@@ -30,15 +30,11 @@ namespace Tests {
     }
 
     static Lane[] StoredLanes() {
-      ComponentCollection<Lane> lanes = new ComponentCollection<Lane>();
-      lanes.Load();
-      return lanes.Cast<Lane>().ToArray();
+      return LinkAppletTests.Stored<Lane>();
     }
 
     static string[] Surfaces() {
-      ComponentCollection<Road> roads = new ComponentCollection<Road>();
-      roads.Load();
-      return roads.Cast<Road>().Select(r => r.Surface).ToArray();
+      return LinkAppletTests.Stored<Road>().Select(r => r.Surface).ToArray();
     }
 
     [Fact]

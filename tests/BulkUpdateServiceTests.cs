@@ -30,9 +30,7 @@ namespace Tests {
     }
 
     static string[] Lanes(Func<Lane, bool> which) {
-      ComponentCollection<Lane> lanes = new ComponentCollection<Lane>();
-      lanes.Load();
-      return lanes.Cast<Lane>().Where(which).Select(l => l.Road.PrimaryKey + " " + l.Side).OrderBy(l => l).ToArray();
+      return LinkAppletTests.Stored<Lane>().Where(which).Select(l => l.Road.PrimaryKey + " " + l.Side).OrderBy(l => l).ToArray();
     }
 
     [Fact]

@@ -23,6 +23,15 @@ namespace Tests {
       return (Grid)window.Page.FindControl(id);
     }
 
+    /// <summary>
+    /// Every stored T.
+    /// </summary>
+    internal static T[] Stored<T>() where T : Component, new() {
+      ComponentCollection<T> all = new ComponentCollection<T>();
+      all.Load();
+      return all.Cast<T>().ToArray();
+    }
+
     internal static string[] Names(AppletWindow window, string id) {
       return GridOf(window, id).State.Rows.Select(row => (string)((IComponent)row).GetProperty("Name")).ToArray();
     }
@@ -60,9 +69,7 @@ namespace Tests {
     }
 
     static string[] StoredLinks() {
-      ComponentCollection<RoadCrew> links = new ComponentCollection<RoadCrew>();
-      links.Load();
-      return links.Select(l => (string)l.PrimaryKey).OrderBy(k => k).ToArray();
+      return Stored<RoadCrew>().Select(l => (string)l.PrimaryKey).OrderBy(k => k).ToArray();
     }
 
     static string[] ListedLinks(AppletWindow window) {
