@@ -754,11 +754,12 @@ namespace Welririx.Core {
 
       r += Save(out errors);
 
-      // With errors the window stays open to show them; otherwise it closes and passes back the
-      // number of selected items, not the number updated.
+      // With errors the window stays open to show them, and a failed save stays open with its
+      // result; otherwise it closes and passes back the number of selected items, not the number
+      // updated.
       if (errors.Count > 0) {
         r = ShowErrors(errors);
-      } else {
+      } else if (!r.HasFailed) {
         r = CloseModalView(_selectedItems.Count);
       }
 

@@ -146,8 +146,8 @@ namespace Welririx.Core {
 
             // The general grid must exist when splitting; a missing one throws on AddData.
             Grid generalErrGrid = FindControl<Grid>(GeneralErrorGridID);
-            generalErrGrid.AddData(generalErrors);
-            g.AddData(regularErrors);
+            r += generalErrGrid.AddData(generalErrors);
+            r += g.AddData(regularErrors);
 
             // A grid with no errors is hidden rather than shown empty.
             generalErrGrid.Visible = (generalErrors.Count > 0);

@@ -465,8 +465,7 @@ namespace Welririx.Core
 
         /// <summary>
         /// Loads every link that holds each selected key on the given side. Keys Component reports
-        /// as empty are skipped. A failed load is not checked, and the link is then simply not
-        /// shown.
+        /// as empty are skipped. A failed load stops with its result.
         /// </summary>
         private void ShowLinkedRecords(String bind, ICollection keys)
         {
@@ -480,6 +479,10 @@ namespace Welririx.Core
 
                     Result result = rs.SetProperty(bind, key);
                     result += rs.Load();
+                    if (result.HasFailed)
+                    {
+                        throw new ResultException(result);
+                    }
 
                     foreach (IComponent link in rs)
                     {
