@@ -668,7 +668,7 @@ namespace Welririx.Core {
       return GetBinds(search.ApplicableIds, true);
     }
 
-    private IList<string> GetBinds(IList<string> controlIds, bool stripAllCompoents) {
+    private IList<string> GetBinds(IList<string> controlIds, bool stripAllComponents) {
       IList<string> returnList = new List<string>();
 
       string bind;
@@ -676,7 +676,7 @@ namespace Welririx.Core {
         bind = _ctrlInfo[id].Bind;
         // Main binds lose their leading component only when it is CompListID; group binds always
         // lose it. "Comp.Field.Sub" becomes "Field.Sub".
-        if (stripAllCompoents || bind.StartsWith(CompListID + ".")) {
+        if (stripAllComponents || bind.StartsWith(CompListID + ".")) {
           bind = StripComponentFromBind(bind);
         }
         returnList.Add(bind);
@@ -714,21 +714,21 @@ namespace Welririx.Core {
           IDictionary<string, string> criteria = GetSearchCriteria(key);
           // The source component for a group is taken from the first part of its first applicable
           // bind, so a group with no applicable IDs throws here.
-          IComponent original2 = GetComponent(_ctrlInfo[info.ApplicableIds[0]].Bind);
+          IComponent groupOriginal = GetComponent(_ctrlInfo[info.ApplicableIds[0]].Bind);
 
           // A failing BeforeUpdateWithAction stops the save before this group is changed.
-          r += BeforeUpdateWithAction(original2, list, info.ParentBind, GetTabApplicableBinds(info), criteria, info.Action);
+          r += BeforeUpdateWithAction(groupOriginal, list, info.ParentBind, GetTabApplicableBinds(info), criteria, info.Action);
           if (r.HasFailed) {
             throw new ResultException(r);
           }
 
           if (String.IsNullOrEmpty(info.ExpireId)) {
-            r += Update(original2, list, info.ParentBind, GetTabApplicableBinds(info),
+            r += Update(groupOriginal, list, info.ParentBind, GetTabApplicableBinds(info),
               criteria, info.Action, info.ParentOnChild, errors, ref itemsUpdatedCount);
           } else {
             // The expire value must convert to DateTime.
             DateTime expire = GetControlValContaining<DateTime>(info.ExpireId);
-            r += Update(original2, list, info.ParentBind, GetTabApplicableBinds(info),
+            r += Update(groupOriginal, list, info.ParentBind, GetTabApplicableBinds(info),
               criteria, info.Action, info.ParentOnChild, expire, errors, ref itemsUpdatedCount);
           }
         }

@@ -338,9 +338,9 @@ namespace Welririx.Core
         /// <summary>
         /// Loads each key into its own component and adds it to the list.
         /// </summary>
-        private void AddItemToList(IList<IComponent> list, Object obj, String monkier, String bind)
+        private void AddItemToList(IList<IComponent> list, Object obj, String moniker, String bind)
         {
-            IComponent theComponent = NewComponent(monkier);
+            IComponent theComponent = NewComponent(moniker);
 
             // If the object is an IEnumerable (array, collection, etc) then
             // iterate over the individual objects.
@@ -358,7 +358,7 @@ namespace Welririx.Core
                     }
                     else if (!AlreadyAdded(list, bind, selectedItem))
                     {
-                        theComponent = NewComponent(monkier);
+                        theComponent = NewComponent(moniker);
                         Result result = theComponent.SetProperty(bind, selectedItem);
                         result += theComponent.Load();
                         if (result.HasFailed)
