@@ -816,7 +816,7 @@ namespace Welririx.Core {
       // The first part of the bind is the comp list ID, for example "HLLane_0" in
       // "HLLane_0.HLLane.Sweepings".
       string[] binds = bind.Split('.');
-      return CompList.GetByID(binds[0]) as IComponent;
+      return CompList.GetByID(binds[0]);
     }
 
     #endregion

@@ -199,8 +199,6 @@ namespace Welririx.Core
 
         private IList<IComponent> PopulateCollection(IEnumerable selectedItems, String itemMoniker, String sortBy, String primaryBind, ILinkComparer comparer, out bool duplicatesFound)
         {
-            Result result = Result.Success;
-
             IList<IComponent> uniqueItems;
             duplicatesFound = GetUniqueComponents(selectedItems, itemMoniker, primaryBind, comparer, out uniqueItems);
 
